@@ -3,7 +3,7 @@ using System.Threading;
 using System.Diagnostics;
 using ETW;
 
-using ETW.Diagnostics;
+using static ETW.Diagnostics;
 
 namespace ehFPDEventLib
 {

@@ -128,7 +128,7 @@ namespace ehFPDEventLib
 
 			foreach (FPDEvent fpdEvent in this)
 			{
-				if(fpdEvent.eFPD == "TrackTime")
+				if(fpdEvent.eFPD == "trackTime")
 				{
 					firstTime = fpdEvent;
 					break;
@@ -146,7 +146,7 @@ namespace ehFPDEventLib
 			FPDEvent lastTime = null;
 			foreach(FPDEvent fpdEvent in this)
 			{
-				if(fpdEvent.eFPD =="TrackTime")
+				if(fpdEvent.eFPD =="trackTime")
 				{
 					lastTime = fpdEvent;
 				}

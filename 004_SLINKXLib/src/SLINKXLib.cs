@@ -57,6 +57,28 @@ namespace SLINKXLib
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(-552)]
         public virtual extern void AboutBox();
+
+        // Events
+        public virtual extern event _DSlinkxEvents_SlinkeDeviceEventEventHandler SlinkeDeviceEvent;
+        public virtual extern event _DSlinkxEvents_ErrorEventHandler Error;
+    }
+
+    /// <summary>
+    /// The coclass interface: creating it creates SlinkxClass, with its methods and events.
+    /// </summary>
+    [ComImport, Guid("8671AC34-F9AC-11D1-A181-0040055DB487"), CoClass(typeof(SlinkxClass))]
+    public interface Slinkx : _DSlinkx, _DSlinkxEvents_Event
+    {
+    }
+
+    /// <summary>
+    /// The .NET events of _DSlinkxEvents; _DSlinkxEvents_EventProvider connects them to the control.
+    /// </summary>
+    [ComEventInterface(typeof(_DSlinkxEvents), typeof(_DSlinkxEvents_EventProvider)), ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden)]
+    public interface _DSlinkxEvents_Event
+    {
+        event _DSlinkxEvents_SlinkeDeviceEventEventHandler SlinkeDeviceEvent;
+        event _DSlinkxEvents_ErrorEventHandler Error;
     }
 
     /// <summary>

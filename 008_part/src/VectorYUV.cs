@@ -1,8 +1,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using ISoftScopePlugin;
 
-public class VectorYUV : ISoftScopePlugin
+public class VectorYUV : ISoftScopePlugin.ISoftScopePlugin
 {
 	public VectorYUV()
 	{
@@ -81,7 +82,7 @@ public class VectorYUV : ISoftScopePlugin
 		Pen pen = new Pen(c);
 		// Converts the colour to YCbCr so its box lands where a pixel of that hue would be
 		// plotted.
-		AYUV ayuv = AYUV.FromColor(c, cs, NominalRange.Gamut);
+		AYUV ayuv = AYUV.FromColor(c, cs, NominalRange.Range16to235);
 		
 		p.X = (int)(ayuv.Cb * scale);
 		// The fixed scale 2 and offset 512 match the trace mapping in OnFrame only when

@@ -1,8 +1,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using ISoftScopePlugin;
 
-public class WaveFormY : ISoftScopePlugin
+public class WaveFormY : ISoftScopePlugin.ISoftScopePlugin
 {
 	public WaveFormY()
 	{
@@ -80,7 +81,7 @@ public class WaveFormY : ISoftScopePlugin
 	}
 }
 
-public class WaveFormCb : ISoftScopePlugin
+public class WaveFormCb : ISoftScopePlugin.ISoftScopePlugin
 {
 	public WaveFormCb()
 	{
@@ -149,7 +150,7 @@ public class WaveFormCb : ISoftScopePlugin
 	}
 }
 
-public class WaveFormCr : ISoftScopePlugin
+public class WaveFormCr : ISoftScopePlugin.ISoftScopePlugin
 {
 	public WaveFormCr()
 	{

@@ -62,6 +62,14 @@ namespace ETW
 			m_LoggerInfo = new LOGGERINFO();
 		}
 
+		// Listens for the provider with this control GUID; Start opens its session.
+		public EventTraceListener(string szControlGuid)
+		{
+			FinalConstruct();
+			m_gControlGuid = new Guid(szControlGuid);
+			m_etwDone = true;
+		}
+
 		public void Dispose()
 		{
 			Dispose(true);
