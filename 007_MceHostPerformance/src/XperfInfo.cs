@@ -448,7 +448,7 @@ namespace MceHost.Performance
 
             // The results folder is always under the tools folder, whether or not tools are
             // copied.
-            _resultsFolder = _localPerfDirectory + "\\results";
+            _resultsFolder = System.IO.Path.Combine(_localPerfDirectory, "results");
             if (!Directory.Exists(_resultsFolder))
             {
                 SafeLogMessage("Creating directory for performance results: " + _resultsFolder);
@@ -527,8 +527,8 @@ namespace MceHost.Performance
             Process run_cmd = new Process();
             run_cmd.StartInfo.UseShellExecute = false;
             run_cmd.StartInfo.CreateNoWindow = true;
-            run_cmd.StartInfo.FileName = FileName;
-            run_cmd.StartInfo.Arguments = Arg;
+            run_cmd.StartInfo.FileName = FileName.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            run_cmd.StartInfo.Arguments = Arg.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             if (DestFileName != null)
             {
                 run_cmd.StartInfo.RedirectStandardOutput = true;
