@@ -28,6 +28,13 @@ public static class XperfInfoExample
         perf.LogResult(true);
         perf.Close();
         Console.WriteLine("Results: " + perf.ResultsXMLFilePath);
-        return 0;
+        if (args.Length < 6)
+        {
+            return 0;
+        }
+
+        AutobenchLogger logger = new AutobenchLogger(args[4], args[3], args[5], args[2]);
+        logger.Feedback += Print;
+        return logger.Initialize() && logger.Upload(perf.ResultsXMLFilePath) ? 0 : 1;
     }
 }
