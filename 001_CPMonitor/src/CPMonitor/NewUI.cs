@@ -509,7 +509,7 @@ namespace CPMonitor
 		{
 			object [] args = {(uint)(1)};
 			this.Invoke(new AddTabDelegate(this.AddTab), args);
-			EncDecEventProc(0, 1, 0, 0, 0, 0, 0);
+			EncDecEventProc(0, 0, 1, 0, 0, 0, 0);
 		}
 
 		/// <summary>
