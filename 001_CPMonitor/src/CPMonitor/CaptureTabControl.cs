@@ -9,17 +9,11 @@ namespace CPMonitor
 	/// </summary>
 	public class CaptureTabControl : System.Windows.Forms.UserControl
 	{
-		/// <summary>
-		/// The height of the license part, which View > Show License takes away.
-		/// </summary>
-		private const int LicenseHeight = 250;
-
 		private System.Windows.Forms.Label[] _values;
 		private CPMonitor.LicensePanel License_Panel;
 		private TabPage _containerTab = null;
 		private int _graphIndex = 0;
 		private uint _graphId = 0;
-		private bool _showLicense = true;
 		private RatingsConverter _ratingsConverter = new RatingsConverter();
 
 		public CaptureTabControl()
@@ -83,15 +77,8 @@ namespace CPMonitor
 
 		public bool ShowLicense
 		{
-			get { return _showLicense; }
-			set
-			{
-				if (_showLicense == value)
-					return;
-				_showLicense = value;
-				License_Panel.Visible = value;
-				this.Height += value ? LicenseHeight : -LicenseHeight;
-			}
+			get { return License_Panel.Shown; }
+			set { License_Panel.Shown = value; }
 		}
 
 		public void CPDataEvent(uint cci, uint dw3, uint dw4)

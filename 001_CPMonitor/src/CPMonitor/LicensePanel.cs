@@ -12,6 +12,12 @@ namespace CPMonitor
 	{
 		private System.Windows.Forms.GroupBox License_GroupBox;
 		private System.Windows.Forms.Label[] _values;
+		private bool _shown = true;
+
+		/// <summary>
+		/// The height of the license part, which View > Show License takes away.
+		/// </summary>
+		private const int LicenseHeight = 250;
 
 		public LicensePanel()
 		{
@@ -61,6 +67,22 @@ namespace CPMonitor
 			this.ResumeLayout(false);
 		}
 		#endregion
+
+		/// <summary>
+		/// Shows or hides the license part; the control holding it grows or shrinks by its height.
+		/// </summary>
+		public bool Shown
+		{
+			get { return _shown; }
+			set
+			{
+				if (_shown == value)
+					return;
+				_shown = value;
+				this.Visible = value;
+				this.Parent.Height += value ? LicenseHeight : -LicenseHeight;
+			}
+		}
 
 		/// <summary>
 		/// Shows the license derived from the CCI; every value is "Unknown" when no license fits.
