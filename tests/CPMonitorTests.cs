@@ -56,6 +56,7 @@ public class CPMonitorTests : IDisposable
             }
         });
         uiThread.SetApartmentState(ApartmentState.STA);
+        uiThread.IsBackground = true;
         uiThread.Start();
         if (events != null)
             Assert.True(shown.WaitOne(10000));
@@ -92,7 +93,7 @@ public class CPMonitorTests : IDisposable
     public void Dispose()
     {
         if (ui != null && !ui.IsDisposed)
-            ui.Invoke((Action)ui.Close);
+            ui.BeginInvoke((Action)ui.Close);
         uiThread.Join(10000);
     }
 
@@ -167,7 +168,8 @@ public class CPMonitorTests : IDisposable
     [Fact]
     public void EventMonitorListsChosenEventsAndPauses()
     {
-        Start(string.Concat(Enumerable.Repeat("117 0 0 0 0 0 0\n", 10)) + "7 0x10 0 0 0 0 0\n6 1 2 3 0 0 0\n6 4 5 6 0 0 0\n" + string.Concat(Enumerable.Repeat("6 7 8 9 0 0 0\n", 20)));
+        // More events than the box holds, so the list scrolls.
+        Start(string.Concat(Enumerable.Repeat("117 0 0 0 0 0 0\n", 10)) + "7 0x10 0 0 0 0 0\n6 1 2 3 0 0 0\n6 4 5 6 0 0 0\n" + string.Concat(Enumerable.Repeat("6 7 8 9 0 0 0\n", 30)) + "6 10 11 12 0 0 0\n");
         Click("ViewEventMonitor_menuItem");
         EventMonitor monitor = (EventMonitor)Get(ui, "_eventMonitor");
         RichTextBox text = (RichTextBox)Get(monitor, "textBox1");
@@ -184,6 +186,7 @@ public class CPMonitorTests : IDisposable
         Assert.Equal(paused, text.Text);
         OnUi(() => ((Button)Get(monitor, "Pause_Button")).PerformClick());
         Assert.True(text.Text.Length > paused.Length);
+        WaitFor(() => text.Text.Contains("dw1=0xA, dw2=0xB, dw3=0xC"));
         OnUi(() => ((Button)Get(monitor, "Clear_Button")).PerformClick());
         Assert.DoesNotContain("dw1=0x1,", text.Text);
         OnUi(() => ((Button)Get(monitor, "Close_Button")).PerformClick());

@@ -58,6 +58,10 @@ namespace CPMonitor
 			this.License_GroupBox.Text = "License";
 			this._values = AddRows(this.License_GroupBox, 18, 232, "License:", "Copy count:", "Allow play:",
 				"Allow copy:", "Allow burn:", "Min. CP level:", "Min. app security:", "Cannot persist:", "Output restriction:");
+			// The license name is wider than the value column: it takes its row from the end of
+			// the short "License:" caption, in front of that caption's label.
+			this._values[0].Bounds = new Rectangle(56, 18, 172, 20);
+			this._values[0].BringToFront();
 			// 
 			// LicensePanel
 			// 

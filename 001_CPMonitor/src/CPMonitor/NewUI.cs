@@ -650,7 +650,7 @@ namespace CPMonitor
 		{
 			//If the event monitor is visible, display any new event
 			if (_eventMonitor != null && _eventMonitor.Visible)
-				_eventMonitor.DisplayEvent(eventType, dw1, dw2, dw3, dw4, dw5, dw6);
+				_eventMonitor.BeginInvoke(new EncDecEventHandler(_eventMonitor.DisplayEvent), eventType, dw1, dw2, dw3, dw4, dw5, dw6);
 
 			// This method may run on the native callback thread. Cross-thread UI calls can throw
 			// InvalidOperationException, which is dropped silently below.
