@@ -5,6 +5,8 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using MceHost;
 using Xunit;
@@ -59,19 +61,39 @@ public class MceHostRemoteTests : IDisposable
     [Fact]
     public void HostPublishesTheControllerAndServesFilesUntilEnter()
     {
-        int port = FreePort(), filePort = FreePort();
-        string file = Path.Combine(Directory.GetCurrentDirectory(), "served-" + port + ".txt");
+        // The asked port is taken: the channel moves on, and the file server takes the port after the channel's.
+        int port = FreePort();
+        TcpListener taken = new TcpListener(IPAddress.Loopback, port);
+        taken.Start();
+        string file = Path.Combine(Directory.GetCurrentDirectory(), "served-" + port + ".txt"), big = "big-" + port + ".bin";
         File.WriteAllText(file, "served bytes");
-        Thread host = Run(() => new MceHostRemote().RunHostRemote(new[] { port.ToString(), filePort.ToString() }));
+        File.WriteAllBytes(big, new byte[5 << 20]);
+        Thread host = Run(() => new MceHostRemote().RunHostRemote(new[] { port.ToString() }));
         try
         {
-            while (!output.ToString().Contains("Listening on port: " + port)) Thread.Sleep(20);
-            object controller = Activator.GetObject(typeof(ProcessController), "tcp://localhost:" + port + "/MceHostRemote_ProcessController");
+            Match listening;
+            while (!(listening = Regex.Match(output.ToString(), "Listening on port: (\\d+)")).Success && host.IsAlive) Thread.Sleep(20);
+            int channelPort = int.Parse(listening.Groups[1].Value), filePort = channelPort + 1;
+            Assert.True(channelPort > port);
+            object controller = Activator.GetObject(typeof(ProcessController), "tcp://localhost:" + channelPort + "/MceHostRemote_ProcessController");
             Assert.True(RemotingServices.IsTransparentProxy(controller));
             Assert.Equal("MceHost.ProcessController", controller.ToString());
 
+            // A download the client cuts short ends that request alone: the next GET gets its file.
+            using (TcpClient client = new TcpClient("127.0.0.1", filePort))
+            {
+                // A small window keeps the server writing when the client resets the connection.
+                client.ReceiveBufferSize = 4096;
+                client.LingerState = new LingerOption(true, 0);
+                byte[] request = Encoding.ASCII.GetBytes("GET /" + big + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                client.GetStream().Write(request, 0, request.Length);
+                client.GetStream().Read(new byte[100], 0, 100);
+            }
+            HttpWebRequest next = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + filePort + "/" + Path.GetFileName(file));
+            next.Timeout = 10000;
+            using (StreamReader reader = new StreamReader(next.GetResponse().GetResponseStream()))
+                Assert.Equal("served bytes", reader.ReadToEnd());
             WebClient web = new WebClient();
-            Assert.Equal("served bytes", web.DownloadString("http://127.0.0.1:" + filePort + "/" + Path.GetFileName(file)));
             WebException missing = Assert.Throws<WebException>(() => web.DownloadString("http://127.0.0.1:" + filePort + "/nothing.txt"));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
 
@@ -83,7 +105,9 @@ public class MceHostRemoteTests : IDisposable
         finally
         {
             keyboard.Enter.Set();
+            taken.Stop();
             File.Delete(file);
+            File.Delete(big);
         }
     }
 

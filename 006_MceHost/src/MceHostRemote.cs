@@ -94,12 +94,12 @@ namespace MceHost
         public void RunHostRemote(string[] args)
         {
             int port = (args.Length > 0 ? int.Parse(args[0]) : 8085);
-            int fileServerPort =
-                (args.Length > 1 ? int.Parse(args[1]) : port + 1);
 
             RemotingChannelConfig remotingConfig =
                 new RemotingChannelConfig("MceHostRemote", "tcp");
             string channelName = remotingConfig.CreateChannelOnPort(ref port);
+            int fileServerPort =
+                (args.Length > 1 ? int.Parse(args[1]) : port + 1);
             ProcessController procController = new ProcessController(fileServerPort);
             string ServiceName = "MceHostRemote_ProcessController";
 

@@ -41,22 +41,27 @@ namespace MceHost
                 }
 
                 HttpListenerResponse response = context.Response;
-                string path = Path.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/'));
-                if (context.Request.HttpMethod != "GET")
+                try
                 {
-                    response.StatusCode = 405;
+                    string path = Path.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/'));
+                    if (!File.Exists(path))
+                    {
+                        response.StatusCode = 404;
+                    }
+                    else
+                    {
+                        byte[] content = File.ReadAllBytes(path);
+                        response.ContentLength64 = content.Length;
+                        response.OutputStream.Write(content, 0, content.Length);
+                    }
+                    response.Close();
                 }
-                else if (!File.Exists(path))
+                catch (Exception)
                 {
-                    response.StatusCode = 404;
+                    // This request failed (the client went away, or it was already answered):
+                    // end it alone and go on with the next one.
+                    response.Abort();
                 }
-                else
-                {
-                    byte[] content = File.ReadAllBytes(path);
-                    response.ContentLength64 = content.Length;
-                    response.OutputStream.Write(content, 0, content.Length);
-                }
-                response.Close();
             }
         }
 

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
 
 namespace MceHost
@@ -71,8 +70,6 @@ namespace MceHost
             {
                 case "tcp":
                     return new TcpChannel(properties, null, null);
-                case "http":
-                    return new HttpChannel(properties, null, null);
                 default:
                     throw new RemotingException("Unknown remoting protocol: " + protocol);
             }
