@@ -9,15 +9,16 @@ public class XperfInfoTests
 {
     readonly List<string> feedback = new List<string>();
 
-    // A tools folder holding the stand-ins for xperfinfo and pfpurge.exe and the sample lists.
+    // A tools folder, its name holding a space, with the stand-ins for xperfinfo and pfpurge.exe
+    // and the sample lists.
     internal static string ToolsFolder()
     {
-        string tools = Path.Combine(Path.GetTempPath(), "tools-" + Guid.NewGuid().ToString("N"));
+        string tools = Path.Combine(Path.GetTempPath(), "my tools-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(tools);
         foreach (string file in new[] { "../../stubs/xperfinfo", "../../stubs/pfpurge.exe", "EventList.xml", "TestCases.xml" })
             File.Copy(Path.Combine(XperfParserTests.Samples, file), Path.Combine(tools, Path.GetFileName(file)));
         foreach (string file in new[] { "xperfinfo", "pfpurge.exe" })
-            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(tools, file)).WaitForExit();
+            System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(tools, file) + "\"").WaitForExit();
         return tools;
     }
 

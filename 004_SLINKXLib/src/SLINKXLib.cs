@@ -59,7 +59,9 @@ namespace SLINKXLib
         public virtual extern void AboutBox();
 
         // Events
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern event _DSlinkxEvents_SlinkeDeviceEventEventHandler SlinkeDeviceEvent;
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern event _DSlinkxEvents_ErrorEventHandler Error;
     }
 

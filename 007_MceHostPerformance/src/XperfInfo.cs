@@ -527,7 +527,7 @@ namespace MceHost.Performance
             Process run_cmd = new Process();
             run_cmd.StartInfo.UseShellExecute = false;
             run_cmd.StartInfo.CreateNoWindow = true;
-            run_cmd.StartInfo.FileName = FileName.Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            run_cmd.StartInfo.FileName = FileName.Trim('"').Replace('\\', System.IO.Path.DirectorySeparatorChar);
             run_cmd.StartInfo.Arguments = Arg.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             if (DestFileName != null)
             {
