@@ -98,8 +98,15 @@ public class AutobenchLoggerTests
 
         // A second upload for the same machine replaces the open request's results; the set one stays.
         Sql("update AB_RequestQueue set RequestStatusID = null");
-        Assert.True(Logger("Nightly").Upload(Results(Result("PLAYVIDEO", "2.000", "CPUUsage"))));
-        Assert.Equal("2,2000;2,40000", Sql("select RequestQueueID, Value from AB_BaselineResults"));
+        Assert.True(Logger("Nightly").Upload(Results(Result("PLAYVIDEO", "2.5", "CPUUsage"))));
+        Assert.Equal("2,2500;2,40000", Sql("select RequestQueueID, Value from AB_BaselineResults"));
+
+        // A project with no scenario and no test case yet gets the first of each.
+        Sql("insert into AB_PerfCounters values (2, 1, 'Elapsed Time')");
+        Assert.True(Logger("Nightly", "2").Upload(Results(Result("PLAYVIDEO", "0.125", "CPUUsage"))));
+        Assert.Equal("1,Nightly", Sql("select ScenarioID, ScenarioName from AB_Scenarios where ProjectID = 2"));
+        Assert.Equal("1,PLAYVIDEO", Sql("select TestCaseID, TestCaseName from AB_TestCases where ProjectID = 2"));
+        Assert.Equal("3,125", Sql("select RequestQueueID, Value from AB_BaselineResults where RequestQueueID = 3"));
     }
 
     [Fact]

@@ -35,6 +35,18 @@ public class XperfParserTests
         Assert.Equal("Startup", m[0].Name);
         Assert.Equal("2345", m[0].Value);
         Assert.Equal("40.000", m[1].Value);
+
+        // The start mark may carry the "_Start" suffix.
+        m = ParseLog("EndHeader", "Mark, 1, PlayVideo_Start", "eHome, 10, Play_Start", "eHome, 25, Play_End", "Mark, 30, PlayVideo_END");
+        Assert.Equal("15", m[0].Value);
+    }
+
+    [Fact]
+    public void DataOfADoubleTypeIsCloned()
+    {
+        ETWEventData data = new ETWEventData();
+        data.Value = 2.5;
+        Assert.Equal(2.5, ((ETWEventData)data.Clone()).Value);
     }
 
     [Fact]

@@ -45,10 +45,12 @@ namespace MceHost.Performance
                 }
                 catch (Exception)
                 {
+                    conn.Close();
                     return null;
                 }
                 if (reader == null)
                 {
+                    conn.Close();
                     return null;
                 }
                 ArrayList projects = new ArrayList();
@@ -285,6 +287,7 @@ namespace MceHost.Performance
 
             if (reader == null)
             {
+                conn.Close();
                 return false;
             }
             // The project must already exist; this code never creates projects.
@@ -292,6 +295,8 @@ namespace MceHost.Performance
             {
                 SafeLogError(String.Format(
                 "This project ID('{0}') does not exists. Please select an existing project ID.", _projectID));
+                reader.Close();
+                conn.Close();
                 return false;
             }
             reader.Close();
@@ -408,6 +413,8 @@ namespace MceHost.Performance
             SqlDataReader reader = ExecuteReader(_conn, sqlCommand, "Get scenario id for " + scenario.Name,
                 new SqlParameter("@ScenarioName", scenario.Name),
                 new SqlParameter("@ProjectID", _projectID));
+            if (reader == null)
+                return null;
             if (reader.Read())
             {
                 scenario.ID = reader.GetInt16(0).ToString();
@@ -425,11 +432,12 @@ namespace MceHost.Performance
                     "select max(ScenarioID) from AB_Scenarios  WHERE ProjectID = @ProjectID";
             reader = ExecuteReader(_conn, sqlCommand, "Creating scenario (step 0)",
                 new SqlParameter("@ProjectID", _projectID));
+            if (reader == null)
+                return null;
             if (reader.Read())
             {
-                // GetInt16 requires a non-null value, so this step expects the project to have at
-                // least one scenario already.
-                scenario.ID = String.Format("{0}", reader.GetInt16(0) + 1);
+                // max is NULL while the project has no scenario, so the first one gets ID 1.
+                scenario.ID = String.Format("{0}", (reader.IsDBNull(0) ? 0 : reader.GetInt16(0)) + 1);
             }
             else
             {
@@ -529,6 +537,8 @@ namespace MceHost.Performance
             SqlDataReader reader = ExecuteReader(_conn, sqlCommand, "Get testcase id for " + abTestCaseRetVal.Name,
                 new SqlParameter("@TestCaseName", abTestCaseRetVal.Name),
                 new SqlParameter("@ProjectID", _projectID));
+            if (reader == null)
+                return null;
             if (reader.Read())
             {
                 abTestCaseRetVal.ID = reader.GetInt32(0).ToString();
@@ -543,9 +553,12 @@ namespace MceHost.Performance
                     "select max(TestCaseId) from AB_TestCases  WHERE ProjectID = @ProjectID";
             reader = ExecuteReader(_conn, sqlCommand, "Creating test-case (step 0)",
                 new SqlParameter("@ProjectID", _projectID));
+            if (reader == null)
+                return null;
             if (reader.Read())
             {
-                abTestCaseRetVal.ID = String.Format("{0}", reader.GetInt32(0) + 1);
+                // max is NULL while the project has no test case, so the first one gets ID 1.
+                abTestCaseRetVal.ID = String.Format("{0}", (reader.IsDBNull(0) ? 0 : reader.GetInt32(0)) + 1);
             }
             else
             {
@@ -588,9 +601,11 @@ namespace MceHost.Performance
                 return null;
             }
 
-            // Every dot is removed from the value, so "12.5" is stored as "125"; the stored figure
-            // has no decimal point.
-            strPerfCounterValue = strPerfCounterValue.Replace(".","");
+            // The value is stored as a whole number of thousandths, so "1.250" is stored as 1250
+            // and "12.5" as 12500.
+            decimal perfCounterValue;
+            if (decimal.TryParse(strPerfCounterValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out perfCounterValue))
+                strPerfCounterValue = Math.Round(perfCounterValue * 1000).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
             AutobenchPerfCounter perfCounterRetVal = new AutobenchPerfCounter();
             perfCounterRetVal.Name = PerfCounterName.Value;
@@ -602,6 +617,8 @@ namespace MceHost.Performance
             SqlDataReader reader = ExecuteReader(_conn, sqlCommand, "Get perfcounter id for "+perfCounterRetVal.Name,
                 new SqlParameter("@PerfCounterName", perfCounterRetVal.Name),
                 new SqlParameter("@ProjectID", _projectID));
+            if (reader == null)
+                return null;
             // Performance counters are never created here; a name not registered for the project
             // is logged as an error and that counter is skipped.
             if (reader.Read())

@@ -30,8 +30,7 @@ namespace MceHost.Performance
 
         /// <summary>
         /// Copies name, column, type and flag, and rebuilds the value by its runtime type. Only the
-        /// boxed types listed below are accepted; any other non-null value (a Double, for instance)
-        /// makes Clone throw.
+        /// boxed types listed below are accepted; any other non-null value makes Clone throw.
         /// </summary>
         public object Clone() 
         {
@@ -81,6 +80,10 @@ namespace MceHost.Performance
                 {
                     newETWEventData.val = (Single)this.val;
                 }
+                else if(this.val is System.Double)
+                {
+                    newETWEventData.val = (Double)this.val;
+                }
                 else if(this.val is System.Char)
                 {
                     newETWEventData.val = (Char)this.val;
@@ -101,8 +104,8 @@ namespace MceHost.Performance
                 }
                 else
                 {
-                    // Reached for Double, Object or any type not listed above, even though the
-                    // event map accepts DOUBLE and OBJECT as data types.
+                    // Reached for any type not listed above. An OBJECT data item holds the log
+                    // text, a String.
                     throw new Exception("Can't Clone ETWEventData");
                 }
             }

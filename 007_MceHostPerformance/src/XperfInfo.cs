@@ -84,8 +84,6 @@ namespace MceHost.Performance
             // earlier listener in Debug.Listeners, where Close will not remove it.
             perfLog = new System.Diagnostics.TextWriterTraceListener(@"Logs\eHomePerf" + LogFileName + ".log");
             tlc.Add(perfLog);
-            // On every early return below, IndentLevel stays raised; only the path that reaches
-            // the end lowers it again.
             System.Diagnostics.Trace.IndentLevel++;
 
             bStatus = false;
@@ -96,6 +94,7 @@ namespace MceHost.Performance
             bStatus = VerifyAndCopyTools(CopyPerfTools);
             if (!bStatus)
             {
+                System.Diagnostics.Trace.IndentLevel--;
                 return false;
             }
 
@@ -109,6 +108,7 @@ namespace MceHost.Performance
             {
                 string sError = string.Format("Performance results file failed to be created to {0}. \nReason: {1}", _resultsFolder, e.Message);
                 SafeLogError(sError);
+                System.Diagnostics.Trace.IndentLevel--;
                 return false;
             }
 
@@ -126,6 +126,7 @@ namespace MceHost.Performance
             catch (Exception e)
             {
                 SafeLogError("Failed to create performance parser: " + e.Message);
+                System.Diagnostics.Trace.IndentLevel--;
                 return false ;
             }
 
@@ -340,10 +341,10 @@ namespace MceHost.Performance
 
             // Save the ETL and analysis text file
             string subName = _testCaseName + "-";
-            // File.Copy does not overwrite, so two results for the same test name within the same
-            // timestamp make this throw.
-            File.Copy(_localPerfDirectory + @"\PerfResult.etl", _resultsFolder + @"\" + subName + LogFileName + ".etl");
-            File.Copy(_localPerfDirectory + @"\PerfResult.txt", _resultsFolder + @"\" + subName + LogFileName + ".txt");
+            // Two results for the same test name within the same timestamp overwrite the earlier
+            // copies.
+            File.Copy(_localPerfDirectory + @"\PerfResult.etl", _resultsFolder + @"\" + subName + LogFileName + ".etl", true);
+            File.Copy(_localPerfDirectory + @"\PerfResult.txt", _resultsFolder + @"\" + subName + LogFileName + ".txt", true);
 
             _xwriter.WriteStartElement("TestCaseResult");
             _xwriter.WriteAttributeString("name", "" + _testCaseName);
@@ -443,6 +444,7 @@ namespace MceHost.Performance
             catch (Exception e)
             {
                 SafeLogError(string.Format("Unable to create tools directory. {0}", e.Message));
+                System.Diagnostics.Trace.IndentLevel--;
                 return false;
             }
 
@@ -456,6 +458,7 @@ namespace MceHost.Performance
             }
 
             if (!bCopyTools) {
+                System.Diagnostics.Trace.IndentLevel--;
                 return true;
             }
 
@@ -465,17 +468,18 @@ namespace MceHost.Performance
             {
                 sMessage = String.Format("Performance tool drop share not found at '{0}'.",_PerfToolDropLocation);
                 SafeLogError(sMessage);
+                System.Diagnostics.Trace.IndentLevel--;
                 return false;
             }
 
             string sCopyMessage = string.Format("Copying performance tools from '{0}' to {1}...", _PerfToolDropLocation, _localPerfDirectory);
             SafeLogMessage(sCopyMessage);
             DirectoryInfo di = new DirectoryInfo(_PerfToolDropLocation);
+            bool bCopied = true;
             foreach (FileInfo fi in di.GetFiles())
             {
-                // The result is ignored, so a file that fails to copy still lets initialization
-                // report success.
-                CopyFileToPerfDir(fi);
+                // A file that fails to copy makes initialization fail once every file was tried.
+                bCopied &= CopyFileToPerfDir(fi);
             }
 
 
@@ -483,11 +487,11 @@ namespace MceHost.Performance
             {
                 // The eHome configuration files are copied after the drop files, so a name found
                 // in both ends up with the eHome version.
-                CopyFileToPerfDir(new FileInfo(_eHomePerfToolsDir + "\\" + sFile));
+                bCopied &= CopyFileToPerfDir(new FileInfo(_eHomePerfToolsDir + "\\" + sFile));
             }
 
             System.Diagnostics.Trace.IndentLevel--;
-            return true;
+            return bCopied;
         }
 
 

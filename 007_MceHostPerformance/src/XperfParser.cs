@@ -97,6 +97,7 @@ namespace MceHost.Performance
             // An empty list returns at once without opening the log file.
             if(this.testCaseList.Count == 0)
             {
+                Trace.IndentLevel--;
                 return testCaseList;
             }
             FileInfo xperfLogFileInfo = new FileInfo(XperfLogFile);
@@ -302,6 +303,7 @@ namespace MceHost.Performance
                         break;
                 }
             }
+            reader.Close();
 
             // Flushes the last event and its last data item, since no following element triggers
             // it.
@@ -544,6 +546,7 @@ namespace MceHost.Performance
                         break;
                 }
             }
+            reader.Close();
             
             if(newTestCase != null)
             {
@@ -743,9 +746,10 @@ namespace MceHost.Performance
             string sType = logFileTokens[0].Trim().ToUpper();
             if(sType == "MARK")
             {
-                // A start mark must equal the test case name exactly, with no "_START" suffix
-                // added.
+                // A start mark is the test case name, bare or with the "_START" suffix.
                 string sMark = logFileTokens[2].Trim().ToUpper();
+                if(sMark.EndsWith("_START") && !this.testCaseList.ContainsKey(sMark))
+                    sMark = sMark.Substring(0, sMark.Length - "_START".Length);
                 if(this.testCaseList.ContainsKey(sMark))
                 {
                     retVal = (TestCase)this.testCaseList[sMark];

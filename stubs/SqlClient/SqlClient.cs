@@ -137,6 +137,11 @@ namespace System.Data.SqlClient
             return (string)Value(i);
         }
 
+        public bool IsDBNull(int i)
+        {
+            return Value(i) is DBNull;
+        }
+
         public void Close()
         {
         }
