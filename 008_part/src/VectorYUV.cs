@@ -56,6 +56,7 @@ public class VectorYUV : ISoftScopePlugin.ISoftScopePlugin
 			p0.Y = Convert.ToInt32(y) + 256;
 			g.DrawLine(pen, p1, p0);
 		}
+		pen.Dispose();
 	}
 	
 	/// <summary>
@@ -92,6 +93,7 @@ public class VectorYUV : ISoftScopePlugin.ISoftScopePlugin
 
 		pen.Color = c;
 		g.DrawRectangle(pen, p.X - 8, p.Y - 8, 16, 16);
+		pen.Dispose();
 	}
 	
 	public void OnFrame(ARGBImageInfo argb, AYUVImageInfo ayuv, ColorSpace colorSpace, Panel scopePanel, int scopeWidth, int scopeHeight, Graphics scopeGraphics)
@@ -161,5 +163,8 @@ public class VectorYUV : ISoftScopePlugin.ISoftScopePlugin
 		p0 = ScalePoint(p0, 256, 0.7f);
 		p1 = ScalePoint(p1, 256, 0.7f);
 		scopeGraphics.DrawLine(pen, p0, p1);	
+		pen.Dispose();
+		stringFont.Dispose();
+		stringBrush.Dispose();
 	}
 }

@@ -78,6 +78,9 @@ public class WaveFormY : ISoftScopePlugin.ISoftScopePlugin
 			p1.Y = scopeHeight - (int)(y1 * hfactor);
 			scopeGraphics.DrawLine(pen, p0, p1);
 		}	
+		pen.Dispose();
+		stringFont.Dispose();
+		stringBrush.Dispose();
 	}
 }
 
@@ -147,6 +150,9 @@ public class WaveFormCb : ISoftScopePlugin.ISoftScopePlugin
 			p1.Y = scopeHeight - (int)(y1 * hfactor);
 			scopeGraphics.DrawLine(pen, p0, p1);
 		}	
+		pen.Dispose();
+		stringFont.Dispose();
+		stringBrush.Dispose();
 	}
 }
 
@@ -215,5 +221,8 @@ public class WaveFormCr : ISoftScopePlugin.ISoftScopePlugin
 			p1.Y = scopeHeight - (int)(y1 * hfactor);
 			scopeGraphics.DrawLine(pen, p0, p1);
 		}	
+		pen.Dispose();
+		stringFont.Dispose();
+		stringBrush.Dispose();
 	}
 }
