@@ -10,7 +10,7 @@ public class AyuvTests
     [InlineData(ColorSpace.YCbCr_BT601, NominalRange.Range16to235, 76, 84, 255)]
     [InlineData(ColorSpace.YCbCr_BT709, NominalRange.Range0to255, 62, 102, 239)]
     [InlineData(ColorSpace.YCbCr_BT709, NominalRange.Range16to235, 54, 98, 255)]
-    [InlineData(ColorSpace.YUV, NominalRange.Range0to255, 76, 0, 156)]
+    [InlineData(ColorSpace.YUV, NominalRange.Range0to255, 76, 90, 255)]
     public void RedConvertsInEachSpaceAndRange(ColorSpace cs, NominalRange range, int y, int cb, int cr)
     {
         AYUV red = AYUV.FromColor(Color.FromArgb(255, 0, 0), cs, range);
@@ -18,13 +18,19 @@ public class AyuvTests
     }
 
     [Fact]
-    public void ColourRoundTripsThroughBT601StudioRange()
+    public void ColourRoundTripsThroughBT601StudioRangeAndPlainYUV()
     {
         AYUV red = AYUV.FromColor(Color.FromArgb(200, 40, 90), ColorSpace.YCbCr_BT601, NominalRange.Range0to255);
         Color back = red.ToColor(ColorSpace.YCbCr_BT601, NominalRange.Range0to255);
         Assert.InRange(back.R, 197, 203);
         Assert.InRange(back.G, 37, 43);
         Assert.InRange(back.B, 87, 93);
+
+        // Plain YUV keeps negative chroma (U here).
+        back = AYUV.FromColor(Color.FromArgb(200, 150, 40), ColorSpace.YUV, NominalRange.Range0to255).ToColor(ColorSpace.YUV, NominalRange.Range0to255);
+        Assert.InRange(back.R, 197, 203);
+        Assert.InRange(back.G, 147, 153);
+        Assert.InRange(back.B, 37, 43);
     }
 
     [Fact]

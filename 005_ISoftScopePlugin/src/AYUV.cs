@@ -101,10 +101,10 @@ namespace ISoftScopePlugin {
             throw NominalRangeNotSupported(nominalRange);
           }
           byte y = GuardedByte(( 0.299f * r_) + ( 0.587f * g_) + ( 0.114f * b_));
-          // U and V here are signed quantities with no 128 offset, so negative chroma clamps to 0.
-          // Pure blue, for example, gives U = 0.436 * 255, about 111, but pure red gives U = 0.
-          byte u = GuardedByte((-0.147f * r_) + (-0.289f * g_) + ( 0.436f * b_));
-          byte v = GuardedByte(( 0.615f * r_) + (-0.515f * g_) + (-0.100f * b_));
+          // U and V are stored with a 128 offset, as Cb and Cr are, so negative chroma is kept:
+          // pure red gives U = 128 - 0.147 * 255, about 90.
+          byte u = GuardedByte((-0.147f * r_) + (-0.289f * g_) + ( 0.436f * b_) + 128);
+          byte v = GuardedByte(( 0.615f * r_) + (-0.515f * g_) + (-0.100f * b_) + 128);
           return new AYUV(a, y, u, v);
         }
 
@@ -184,8 +184,8 @@ namespace ISoftScopePlugin {
           if (nominalRange != NominalRange.Range0to255) {
             throw NominalRangeNotSupported(nominalRange);
           }
-          // V is used unsigned here, matching the unoffset encoding in FromARGB.
-          return GuardedByte(_Y + 1.140f * _V);
+          // V carries the 128 offset of the encoding in FromARGB.
+          return GuardedByte(_Y + 1.140f * (_V - 128f));
         }
 
         case ColorSpace.YCbCr_BT601: {
@@ -230,7 +230,7 @@ namespace ISoftScopePlugin {
           if (nominalRange != NominalRange.Range0to255) {
             throw NominalRangeNotSupported(nominalRange);
           }
-          return GuardedByte(_Y - 0.395f * _U - 0.581f * _V);
+          return GuardedByte(_Y - 0.395f * (_U - 128f) - 0.581f * (_V - 128f));
         }
 
         case ColorSpace.YCbCr_BT601: {
@@ -273,7 +273,7 @@ namespace ISoftScopePlugin {
           if (nominalRange != NominalRange.Range0to255) {
             throw NominalRangeNotSupported(nominalRange);
           }
-          return GuardedByte(_Y + 2.032f * _U);
+          return GuardedByte(_Y + 2.032f * (_U - 128f));
         }
 
         case ColorSpace.YCbCr_BT601: {
