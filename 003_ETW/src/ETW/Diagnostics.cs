@@ -280,7 +280,7 @@ namespace ETW
 
 		[DllImport("advapi32", CharSet=CharSet.Unicode)]
 		internal static extern uint StartTrace(
-			out UInt64 SessionHandle, [In, MarshalAs(UnmanagedType.LPTStr)] string SessionName, [In, Out] ref EVENT_TRACE_PROPERTIES Properties
+			out UInt64 SessionHandle, [In, MarshalAs(UnmanagedType.LPTStr)] string SessionName, [In, Out] ref EventTraceListener.LOGGERINFO Properties
 		);
 
 		[DllImport("advapi32", CharSet=CharSet.Unicode)]
@@ -310,7 +310,7 @@ namespace ETW
 		/// </summary>
 		[DllImport("advapi32", CharSet=CharSet.Unicode)]
 		internal static extern uint ControlTrace(
-			[In] UInt64 SessionHandle, [In,MarshalAs(UnmanagedType.LPTStr)] string SessionName, [In, Out] ref EVENT_TRACE_PROPERTIES Properties, [In] UInt32 ControlCode
+			[In] UInt64 SessionHandle, [In,MarshalAs(UnmanagedType.LPTStr)] string SessionName, [In, Out] ref EventTraceListener.LOGGERINFO Properties, [In] UInt32 ControlCode
 		);
 
 		[DllImport("advapi32", CharSet=CharSet.Unicode)]

@@ -25,16 +25,16 @@ namespace ETW
 		internal const uint EVENT_TRACE_CONTROL_STOP = 1;
 
 		// structures
-		[StructLayout(LayoutKind.Explicit, Size=152)]
+		[StructLayout(LayoutKind.Explicit, Size=152, CharSet=CharSet.Unicode)]
 		internal struct LOGGERINFO
 		{
 			[FieldOffset(0)]
 			internal Diagnostics.EVENT_TRACE_PROPERTIES TraceProperties;
 			/// <summary>
 			/// Starts at 120, the size of EVENT_TRACE_PROPERTIES; LoggerNameOffset is set to that
-			/// same value.
+			/// same value. The name is held in place, in the 32 bytes up to 152.
 			/// </summary>
-			[FieldOffset(120), MarshalAs(UnmanagedType.LPWStr)]
+			[FieldOffset(120), MarshalAs(UnmanagedType.ByValTStr, SizeConst=16)]
 			internal string szLoggerName;
 		}
 
@@ -43,6 +43,7 @@ namespace ETW
 		private Thread m_etwThread;				// thread handle of the currently active thread
 		internal Guid m_gControlGuid;			// GUID of the trace
 		internal Diagnostics.PEVENT_CALLBACK m_StreamTraceEvent;// Callback function pointer
+		internal Diagnostics.PEVENT_TRACE_BUFFER_CALLBACKW m_StreamTraceBuffer;
 
 		internal LOGGERINFO m_LoggerInfo;
 		internal UInt64 m_SessionConsumer;
@@ -117,8 +118,9 @@ namespace ETW
 				// we need to initialize the session first!
 				if (InitializeETWLogging(uiTraceFlag))
 				{
-					// Keeps the delegate referenced while native code holds a pointer to it.
+					// Keeps the delegates referenced while native code holds pointers to them.
 					m_StreamTraceEvent = pStreamTraceEvent;
+					m_StreamTraceBuffer = pStreamTraceBuffer;
 				
 					// Open the consumer part of the trace
 					Diagnostics.EVENT_TRACE_LOGFILE etlogger = new Diagnostics.EVENT_TRACE_LOGFILE();
@@ -136,6 +138,9 @@ namespace ETW
 					{
 						String szMsg;
 						szMsg = String.Format("EventTraceListener: Error {0}: Invalid Handle returned by OpenTrace!", Win32.Security.GetLastError().ToString());
+						// Stop the session that InitializeETWLogging started and enabled.
+						m_etwDone = false;
+						Stop();
 					}
 					else
 					{
@@ -177,7 +182,7 @@ namespace ETW
 					Diagnostics.EnableTrace(FALSE, m_uiTraceFlag, 0, ref m_gControlGuid, m_SessionLogger);
 			
 					// stop trace session
-					Diagnostics.ControlTrace(m_SessionLogger, null, ref m_LoggerInfo.TraceProperties, EVENT_TRACE_CONTROL_STOP);
+					Diagnostics.ControlTrace(m_SessionLogger, null, ref m_LoggerInfo, EVENT_TRACE_CONTROL_STOP);
 
 					// close the etw logging session
 					Diagnostics.CloseTrace(m_SessionLogger);
@@ -248,10 +253,10 @@ namespace ETW
 			m_LoggerInfo.szLoggerName = m_szLogger;
 
 			// prior to everything make sure we kill the logging session first
-			Diagnostics.ControlTrace(0, m_szLogger, ref m_LoggerInfo.TraceProperties, EVENT_TRACE_CONTROL_STOP);	
+			Diagnostics.ControlTrace(0, m_szLogger, ref m_LoggerInfo, EVENT_TRACE_CONTROL_STOP);	
 
 			// Start Logger: this defines a session to receive the events
-			uint uiRes = Diagnostics.StartTrace(out m_SessionLogger, m_szLogger, ref m_LoggerInfo.TraceProperties);
+			uint uiRes = Diagnostics.StartTrace(out m_SessionLogger, m_szLogger, ref m_LoggerInfo);
 			if (uiRes == 0)
 			{
 				// Enable Trace : this will enable the sources defined by the GUID for this session - start sending the traces
@@ -263,6 +268,9 @@ namespace ETW
 				{
 					String szMsg;
 					szMsg = String.Format("EventTraceListener: Error {0}: Error calling EnableTrace!", ui);
+					// Stop the session that StartTrace started.
+					m_etwDone = false;
+					Stop();
 				}
 			}
 			else

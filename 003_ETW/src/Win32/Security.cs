@@ -75,8 +75,9 @@ namespace Win32
 
 
 		/// <summary>
-		/// Returns false if the token cannot be opened or the lookup or adjustment fails. Once the
-		/// token is opened, its handle is closed on every path.
+		/// Returns false if the token cannot be opened, the lookup or adjustment fails, or the token
+		/// does not hold the privilege. Once the token is opened, its handle is closed on every
+		/// path.
 		/// </summary>
 		public static bool EnablePrivilegeInCurrentProcess(String privilegeName, bool enable)
 		{
@@ -108,7 +109,10 @@ namespace Win32
 
 			// adjust privileges
 			uint returnLength;
-			if (!Security.AdjustTokenPrivileges(tokenHandle, false, ref newState, (uint)Marshal.SizeOf(typeof(Security.TOKEN_PRIVILEGES_1)),out previousState, out returnLength))
+			// A success with ERROR_NOT_ALL_ASSIGNED (1300) means the token does not hold the
+			// privilege, so nothing was changed.
+			if (!Security.AdjustTokenPrivileges(tokenHandle, false, ref newState, (uint)Marshal.SizeOf(typeof(Security.TOKEN_PRIVILEGES_1)),out previousState, out returnLength)
+				|| Marshal.GetLastWin32Error() == 1300)
 			{
 				Marshal.GetLastWin32Error();
 
