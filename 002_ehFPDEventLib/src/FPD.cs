@@ -78,7 +78,10 @@ namespace ehFPDEventLib
 		/// </summary>
 		public void CleanUpFPD()
 		{
-			m_Listener.Dispose();
+			// The listener is null until the worker thread has created it; that thread disposes
+			// it too once wmiDone is set.
+			if (m_Listener != null)
+				m_Listener.Dispose();
 			wmiDone = true;
 		}
 
