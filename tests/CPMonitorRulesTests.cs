@@ -50,7 +50,7 @@ public class CPMonitorRulesTests
         monitor.DwordEvent(0x010000A6);
         Assert.Equal("kept", Get<Label>(monitor, "byte0_label").Text);
         monitor.DwordEvent(0x09000000);
-        Assert.Equal("1 (Hardware Macrovision)", Get<Label>(monitor, "CPMethod_Label").Text);
+        Assert.Equal("9", Get<Label>(monitor, "CPMethod_Label").Text);
         Assert.Equal("10010000", Get<Label>(monitor, "byte3_label").Text);
     }
 
@@ -65,7 +65,7 @@ public class CPMonitorRulesTests
     [InlineData(0x01000004u, "MV AGC Unsecure")]
     [InlineData(0x01000084u, "MV AGC Secure")]
     [InlineData(0x02000003u, "CN APS(0,0) Unsecure")]
-    [InlineData(0x0200008Fu, "MV AGC+CS4 Secure")]
+    [InlineData(0x0200008Fu, "CN APS(1,1) Secure")]
     public void AnalogLicensesAreNamed(uint cci, string name)
     {
         LicenseExtrapolator license = License(cci);
@@ -95,6 +95,7 @@ public class CPMonitorRulesTests
         Assert.Equal(new byte[] { 1, 3, 2, 0 }, RatingsConverter.DecodeDword(0x00020301));
         Assert.Equal(0x00020301u, RatingsConverter.EncodeDword(new byte[] { 1, 3, 2, 0 }));
         Assert.Equal("TV-G-V", ratings.ProcessRatings(0x00020301));
+        Assert.Equal("TV-G-Blocked", ratings.ProcessRatings(0x00010301));
         Assert.Equal("Canadian_English-C", ratings.ProcessRatings(0x00000102));
         Assert.StartsWith("TV-Invalid", ratings.ProcessRatings(0x00006001));
         Assert.StartsWith("Unknown", ratings.ProcessRatings(0x00000050));

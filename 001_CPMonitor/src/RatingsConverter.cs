@@ -145,7 +145,7 @@ class RatingsConverter
 		StringBuilder resp = new StringBuilder();
 
 		//Level 1: Determine the ratings system
-		if (bytes[0] >= (byte)RatingsConverter.EnTvRat_System.MPAA && bytes[0] <= (byte)RatingsConverter.EnTvRat_System.TvRat_kSystems)
+		if (bytes[0] >= (byte)RatingsConverter.EnTvRat_System.MPAA && bytes[0] < (byte)RatingsConverter.EnTvRat_System.TvRat_kSystems)
 			resp.AppendFormat("{0}-", ((RatingsConverter.EnTvRat_System) bytes[0]).ToString());
 		else
 			resp.AppendFormat("Unknown");
@@ -210,9 +210,10 @@ class RatingsConverter
 		if ((val & (byte)RatingsConverter.BfEnTvRat_Attributes_US_TV.US_TV_ValidAttrSubmask) == 0)
 			return "-Invalid";
 
-		//append(in order of recommended display?) the valid attribute characters
+		//append(in order of recommended display?) the valid attribute characters; the blocked flag
+		//is no content descriptor and stands on its own
 		if ((val & (byte)RatingsConverter.BfEnTvRat_Attributes_US_TV.US_TV_IsBlocked) != 0)
-			attrs.Append("FV");
+			resp.Append("-Blocked");
 		if ((val & (byte)RatingsConverter.BfEnTvRat_Attributes_US_TV.US_TV_IsAdultLanguage) != 0)
 			attrs.Append("L");
 		if ((val & (byte)RatingsConverter.BfEnTvRat_Attributes_US_TV.US_TV_IsSexuallySuggestiveDialog) != 0)
@@ -222,7 +223,7 @@ class RatingsConverter
 		if ((val & (byte)RatingsConverter.BfEnTvRat_Attributes_US_TV.US_TV_IsViolent) != 0)
 			attrs.Append("V");
 
-		//Append attrs to resp if we found any (should always be true due to early bail)
+		//Append attrs to resp if we found any (none when only the blocked flag is set)
 		if (attrs.Length > 0)
 			resp.AppendFormat("-{0}", attrs.ToString());
 

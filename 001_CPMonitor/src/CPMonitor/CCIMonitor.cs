@@ -407,7 +407,7 @@ namespace CPMonitor {
             this.TypeSpecific2_Label.Text = ((myArray[0] & 0x1) != 0 ? "1" : "0");
 
             // The whole of myArray[3] is compared, so a value only gets a name when the entire
-            // byte is 0 to 5.
+            // byte is 0 to 5; any other value shows its number alone.
             if (myArray[3] == 0x0)
                 this.CPMethod_Label.Text = myArray[3].ToString() + " (None)";
             else if (myArray[3] == 0x1)
@@ -420,6 +420,8 @@ namespace CPMonitor {
                 this.CPMethod_Label.Text = myArray[3].ToString() + " (Digital Cable)";
             else if (myArray[3] == 0x5)
                 this.CPMethod_Label.Text = myArray[3].ToString() + " (ATSC)";
+            else
+                this.CPMethod_Label.Text = myArray[3].ToString();
 
             // Each byte is shown in binary with its least significant bit on the left.
             PopulateBytes(myArray[0], byte0_label);

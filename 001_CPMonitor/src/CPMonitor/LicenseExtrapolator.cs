@@ -747,12 +747,10 @@ namespace CPMonitor
 				}
 				else if (this._macrovisionValue == 3)//CS4
 				{
-					// A value of 3 reuses the AGC+CS4 handlers, so the resulting license name is
-					// the AGC+CS4 name rather than a CN APS(1,1) name.
 					if (!this._deviceRobust)//unsec
-						Analog_AGC_CS4_unsec();
+						Analog_CN_APS3_unsec();
 					else // sec
-						Analog_AGC_CS4_sec();
+						Analog_CN_APS3_sec();
 				}
 				else
 				{
@@ -966,7 +964,7 @@ namespace CPMonitor
 			// The analog CF path uses Int32.MaxValue to mean unlimited copies, whereas the digital
 			// CF path uses -1, so callers need to handle both.
 			this._copyCount = Int32.MaxValue;
-			this._minCPLevel = 100;
+			this._minCPLevel = 150;
 			// For analog CF, the minimum application security is 150 here, instead of the 2000
 			// used on every other path.
 			this._minAppSecurity = 150;

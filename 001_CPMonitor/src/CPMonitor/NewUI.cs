@@ -171,6 +171,13 @@ namespace CPMonitor
 		/// <param name="disposing">True to dispose the designer components</param>
 		protected override void Dispose( bool disposing )
 		{
+			//Unsubscribe from events first, so no callback reaches a closed tab or monitor
+			if (_encDecEventHandler != null)
+			{
+				StopEncDecEvents(this._encDecEventHandler);
+				_encDecEventHandler = null;
+			}
+
 			//Remove focus so dispose won't throw
 			this.Hide();
 
@@ -221,6 +228,7 @@ namespace CPMonitor
 					// 26 gives "1a".
 					rk.DeleteSubKey(val.ToString("x"), false);
 				}
+				rk.Close();
 			}
 
 			//Dispose the designer components
@@ -231,16 +239,9 @@ namespace CPMonitor
 					components.Dispose();
 				} 
 			}
-			// Events are stopped only after the form is disposed, so a callback can still arrive
-			// in between; EncDecEventProc swallows ObjectDisposedException for that case.
+			// A callback already under way when events were stopped can still arrive;
+			// EncDecEventProc swallows ObjectDisposedException for that case.
 			base.Dispose( disposing );
-
-			//Unsubscribe from events
-			if (_encDecEventHandler != null)
-			{
-				StopEncDecEvents(this._encDecEventHandler);
-				_encDecEventHandler = null;
-			}
 		}
 
 		#region WindowsFormDesigner
@@ -546,8 +547,9 @@ namespace CPMonitor
 				}
 			}
 
-			//If we've maxed out our attempts, rethrow the exception
-			throw eInvoke;
+			//If we've maxed out our attempts without a tab, rethrow the exception
+			if (!(_tabCollection.ContainsKey(id) && _tabCollection[id] != null))
+				throw eInvoke;
 		}
 
 		/// <summary>
