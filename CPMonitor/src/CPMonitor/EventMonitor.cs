@@ -144,31 +144,31 @@ namespace CPMonitor
 		{
 			// Each listed type is dropped unless its Settings flag is on. All flags start false,
 			// so nothing listed shows until it is enabled. Types not tested here always pass.
-			if ( eventType == 4 && !BlockStatus )
+			if ( (EventInfoEnum)eventType == EventInfoEnum.BlockStatusEvent && !BlockStatus )
 				return;
 
-			if ( eventType == 5 && !CITEvent )
+			if ( (EventInfoEnum)eventType == EventInfoEnum.CITEvent && !CITEvent )
 				return;
 
-			if ( eventType == 3 && !COPPEvent )
+			if ( (EventInfoEnum)eventType == EventInfoEnum.COPPStatusEvent && !COPPEvent )
 				return;
 
-			if ( eventType == 0 && !CCIData )
+			if ( (EventInfoEnum)eventType == EventInfoEnum.CPDataEvent && !CCIData )
 				return;
 
-			if ( eventType == 7 && !CCIRenderData )
+			if ( (EventInfoEnum)eventType == EventInfoEnum.CPDataRenderEvent && !CCIRenderData )
 				return;
 				
-			if ( eventType == 2 && !OPLEvent )
+			if ( (EventInfoEnum)eventType == EventInfoEnum.OPLEvent && !OPLEvent )
 				return;
 
-			if ( eventType == 1 && !RatingsEvent ) 
+			if ( (EventInfoEnum)eventType == EventInfoEnum.RatingsEvent && !RatingsEvent ) 
 				return;
 
-			if ( eventType == 100 && !LegacyXDSImposter ) 
+			if ( (EventInfoEnum)eventType == EventInfoEnum.OldXdsImposterData && !LegacyXDSImposter ) 
 				return;
 
-			if ( eventType == 6 && !ResolutionEvent ) 
+			if ( (EventInfoEnum)eventType == EventInfoEnum.ResolutionEvent && !ResolutionEvent ) 
 				return;
 
 			// Type 117 is dropped whatever the settings.

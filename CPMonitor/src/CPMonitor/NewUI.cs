@@ -658,9 +658,9 @@ namespace CPMonitor
 			// InvalidOperationException, which is dropped silently below.
 			try
 			{
-				switch (eventType)
+				switch ((EventInfoEnum)eventType)
 				{
-					case 4:
+					case EventInfoEnum.BlockStatusEvent:
 					{
 						//Forward all block events to the render-side monitor
 						if (_renderSideMonitor != null)
@@ -668,7 +668,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 5:
+					case EventInfoEnum.CITEvent:
 					{
 						//Forward all CIT events to the render-side monitor
 						if (_renderSideMonitor != null)
@@ -676,7 +676,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 3:
+					case EventInfoEnum.COPPStatusEvent:
 					{
 						//Forward all COPP events to the right method
 						if (_renderSideMonitor != null)
@@ -686,7 +686,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 8:
+					case EventInfoEnum.COPPProtLevelsEvent:
 					{
 						//Forward all COPPLevel messages to the right method
 						if (_coppStatus != null)
@@ -694,7 +694,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 9:
+					case EventInfoEnum.COPPFailureEvent:
 					{
 						//Forward all COPPFailure messages to the right method
 						if (_coppStatus != null)
@@ -702,7 +702,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 0:
+					case EventInfoEnum.CPDataEvent:
 					{
 						// A type-0 event with dw2 equal to 8 and dw3 through dw5 all zero is
 						// ignored and creates no tab.
@@ -726,7 +726,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 2:
+					case EventInfoEnum.OPLEvent:
 					{
 						//Forward all OPLEvents to every CaptureTabControl
 
@@ -744,7 +744,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 7:
+					case EventInfoEnum.CPDataRenderEvent:
 					{
 						//Forward all render-side CCI to the render-side monitors
 						if (_renderSideMonitor != null)
@@ -757,7 +757,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 1:
+					case EventInfoEnum.RatingsEvent:
 					{
 						//Ignore the empty ratings event
 						if (dw1 == 255 && dw2 == 0 && dw3 == 0 && dw4 == 0 && dw5 == 0 && dw6 == 0)
@@ -785,7 +785,7 @@ namespace CPMonitor
 						break;
 					}
 
-					case 6:
+					case EventInfoEnum.ResolutionEvent:
 					{
 						//Forward all video resolution events to the render-side monitor
 						if (_renderSideMonitor != null)
