@@ -43,7 +43,7 @@ namespace CPMonitor
 		/// </summary>
 		public void SetCOPPStatus(uint type, uint status)
 		{
-			Connectors_ListBox.Items.Add(String.Format("{0}: 0x{1:X}", (COPP_ConnectorTypeEnum)(int)type, status));
+			Connectors_ListBox.Items.Add(String.Format("{0}: 0x{1:X}", (COPP_ConnectorTypeEnum)type, status));
 		}
 
 		public void COPPStatusEvent(uint dw1, uint dw2, uint dw3, uint dw4, uint dw5)

@@ -534,7 +534,7 @@ namespace CPMonitor
 				//Otherwise, try again
 				try
 				{
-					object [] args = {(uint)id};
+					object [] args = {id};
 					this.Invoke(new AddTabDelegate(this.AddTab), args);
 				}
 				catch (InvalidOperationException e)
@@ -716,8 +716,8 @@ namespace CPMonitor
 						InvokeAddTab(dw2);
 
 						//Forward all CCI to the right CaptureTabControl
-						if ((_tabCollection != null) && (_tabCollection[(uint)dw2] != null))
-							((CaptureTabControl)_tabCollection[(uint)dw2]).CPDataEvent(dw1, dw3, dw4);
+						if ((_tabCollection != null) && (_tabCollection[dw2] != null))
+							((CaptureTabControl)_tabCollection[dw2]).CPDataEvent(dw1, dw3, dw4);
 
 						//Forward all CCI to this window if it is visible
 						if ((_cciMonitor != null) && (_cciMonitor.Visible))
@@ -771,9 +771,9 @@ namespace CPMonitor
 							InvokeAddTab(dw3);
 
 							//Forward all dw2 !0 ratings events to the right CaptureTabControl
-							if ((_tabCollection != null) && (_tabCollection[(uint)dw3] != null))
+							if ((_tabCollection != null) && (_tabCollection[dw3] != null))
 							{
-								((CaptureTabControl)_tabCollection[(uint)dw3]).RatingsEvent(dw1);
+								((CaptureTabControl)_tabCollection[dw3]).RatingsEvent(dw1);
 							}
 						}
 						else

@@ -73,7 +73,7 @@ namespace CPMonitor
 
 		public void COPPStatusEvent(uint dw1, uint dw2, uint dw3)
 		{
-			_values[5].Text = ((COPP_ConnectorTypeEnum)(int)dw1).ToString();
+			_values[5].Text = ((COPP_ConnectorTypeEnum)dw1).ToString();
 			_values[6].Text = String.Format("0x{0:X} 0x{1:X}", dw2, dw3);
 		}
 
