@@ -25,28 +25,28 @@ namespace SLINKXLib
         }
 
         // Methods
-        public void Error(short A_1, ref string A_2, int A_3, string A_4, string A_5, int A_6, ref bool A_7)
+        public void Error(short Number, ref string Description, int Scode, string Source, string HelpFile, int HelpContext, ref bool CancelDisplay)
         {
             // Copying the field first means a handler removed on another thread cannot leave a
             // null delegate between the check and the call.
             _DSlinkxEvents_ErrorEventHandler mErrorDelegate = this.m_ErrorDelegate;
             if (mErrorDelegate != null)
             {
-                // Any change a handler makes to A_2 or A_7 is passed back to the control through
-                // the ref parameters.
-                mErrorDelegate(A_1, ref A_2, A_3, A_4, A_5, A_6, ref A_7);
+                // Any change a handler makes to Description or CancelDisplay is passed back to the
+                // control through the ref parameters.
+                mErrorDelegate(Number, ref Description, Scode, Source, HelpFile, HelpContext, ref CancelDisplay);
                 return;
             }
         }
 
-        public void SlinkeDeviceEvent(ref string A_1, ref string A_2)
+        public void SlinkeDeviceEvent(ref string Device, ref string Message)
         {
             // The same local copy guards against the delegate being cleared between the null check
             // and the call.
             _DSlinkxEvents_SlinkeDeviceEventEventHandler mSlinkeDeviceEventDelegate = this.m_SlinkeDeviceEventDelegate;
             if (mSlinkeDeviceEventDelegate != null)
             {
-                mSlinkeDeviceEventDelegate(ref A_1, ref A_2);
+                mSlinkeDeviceEventDelegate(ref Device, ref Message);
                 return;
             }
         }
