@@ -475,18 +475,18 @@ namespace MceHost.Performance
                 SafeLogError("Failed to get/create scenario " + _scenarioname);
                 return false;
             }
-            SqlCommand conn = new SqlCommand();
-            conn.Connection = _conn;
+            SqlCommand command = new SqlCommand();
+            command.Connection = _conn;
             // Each test case is linked to the one scenario named in the constructor; an existing
             // link is reused and a missing one is inserted with NULL in the last column.
-            conn.CommandText =
+            command.CommandText =
                 "select ScenarioID from AB_TestCasesinScenario  WHERE TestCaseID = @TestCaseID" +
                 " and ProjectId = @ProjectID" +
                 " and ScenarioID = @ScenarioID";
-            conn.Parameters.AddWithValue("@TestCaseID", tc.ID);
-            conn.Parameters.AddWithValue("@ProjectID", _projectID);
-            conn.Parameters.AddWithValue("@ScenarioID", scenario.ID);
-            SqlDataReader reader = conn.ExecuteReader();
+            command.Parameters.AddWithValue("@TestCaseID", tc.ID);
+            command.Parameters.AddWithValue("@ProjectID", _projectID);
+            command.Parameters.AddWithValue("@ScenarioID", scenario.ID);
+            SqlDataReader reader = command.ExecuteReader();
             if (reader == null)
             {
                 SafeLogError(String.Format(
@@ -502,11 +502,11 @@ namespace MceHost.Performance
 
             reader.Close();
 
-            conn.CommandText =
+            command.CommandText =
                 "Insert AB_TestCasesinScenario values(@ProjectID,@ScenarioID,@TestCaseID,NULL)";
             try
             {
-                conn.ExecuteNonQuery();
+                command.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -676,18 +676,18 @@ namespace MceHost.Performance
 
         bool AssociateTestCasePerfCounter(AutobenchTestCase tc)
         {
-            SqlCommand conn = new SqlCommand();
-            conn.Connection = _conn;
+            SqlCommand command = new SqlCommand();
+            command.Connection = _conn;
             // The link is looked up by counter name through a join, not by ID, so an existing link
             // for the same name counts as a match.
-            conn.CommandText =
+            command.CommandText =
                 "select A.PerfCounterID from AB_PerfCountersInTestCase as A join AB_PerfCounters as B on A.PerfCounterID = B.PerfCounterID where A.TestCaseID = @TestCaseID" +
                 " and A.ProjectId = @ProjectID" +
                 " and B.PerfCounterName = @PerfCounterName";
-            conn.Parameters.AddWithValue("@TestCaseID", tc.ID);
-            conn.Parameters.AddWithValue("@ProjectID", _projectID);
-            conn.Parameters.AddWithValue("@PerfCounterName", tc.PerfCounter.Name);
-            SqlDataReader reader = conn.ExecuteReader();
+            command.Parameters.AddWithValue("@TestCaseID", tc.ID);
+            command.Parameters.AddWithValue("@ProjectID", _projectID);
+            command.Parameters.AddWithValue("@PerfCounterName", tc.PerfCounter.Name);
+            SqlDataReader reader = command.ExecuteReader();
             if (reader == null)
             {
                 SafeLogError(String.Format(
@@ -701,12 +701,12 @@ namespace MceHost.Performance
                 return true;
             }
             reader.Close();
-            conn.CommandText =
+            command.CommandText =
                 "insert AB_PerfCountersInTestCase values(@ProjectID,@TestCaseID,@PerfCounterID,1,NULL,0.09)";
-            conn.Parameters.AddWithValue("@PerfCounterID", tc.PerfCounter.ID);
+            command.Parameters.AddWithValue("@PerfCounterID", tc.PerfCounter.ID);
             try
             {
-                conn.ExecuteNonQuery();
+                command.ExecuteNonQuery();
             }
             catch (Exception e)
             {
