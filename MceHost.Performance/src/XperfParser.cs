@@ -492,7 +492,7 @@ namespace MceHost.Performance
                                 {
                                     // This is the clone's own data item, so the value set below
                                     // becomes the match condition for that one event only.
-                                    ETWEventData newEtwEventData = (ETWEventData)((ETWEventData)newEtwEvent.Data[sData]);
+                                    ETWEventData newEtwEventData = (ETWEventData)newEtwEvent.Data[sData];
                                 
                                     if(bMatchConditions)
                                     {
@@ -914,7 +914,7 @@ namespace MceHost.Performance
                             {
                                 // Matching over total, times 100, to three decimals: 3 of 4 gives
                                 // "75.000".
-                                m.Value = ((double)((dSM / dMM))*100).ToString("0.000");
+                                m.Value = ((dSM / dMM)*100).ToString("0.000");
                             }
                         }
                         break;
