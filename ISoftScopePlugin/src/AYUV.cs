@@ -91,20 +91,16 @@ namespace ISoftScopePlugin {
     /// 0..255 range, and None in either enum throws NotSupportedException.
     /// </summary>
     public static AYUV FromARGB(byte a, byte r, byte g, byte b, ColorSpace colorSpace, NominalRange nominalRange) {
-      float r_ = r;
-      float g_ = g;
-      float b_ = b;
-
       switch (colorSpace) {
         case ColorSpace.YUV: {
           if (nominalRange != NominalRange.Range0to255) {
             throw NominalRangeNotSupported(nominalRange);
           }
-          byte y = GuardedByte(( 0.299f * r_) + ( 0.587f * g_) + ( 0.114f * b_));
+          byte y = GuardedByte(( 0.299f * r) + ( 0.587f * g) + ( 0.114f * b));
           // U and V are stored with a 128 offset, as Cb and Cr are, so negative chroma is kept:
           // pure red gives U = 128 - 0.147 * 255, about 90.
-          byte u = GuardedByte((-0.147f * r_) + (-0.289f * g_) + ( 0.436f * b_) + 128);
-          byte v = GuardedByte(( 0.615f * r_) + (-0.515f * g_) + (-0.100f * b_) + 128);
+          byte u = GuardedByte((-0.147f * r) + (-0.289f * g) + ( 0.436f * b) + 128);
+          byte v = GuardedByte(( 0.615f * r) + (-0.515f * g) + (-0.100f * b) + 128);
           return new AYUV(a, y, u, v);
         }
 
@@ -113,17 +109,17 @@ namespace ISoftScopePlugin {
             case NominalRange.Range0to255: {
               // Scales full-range RGB into the 16..235 luma band: white 255,255,255 gives 0.859 *
               // 255 + 16, about 235; black gives 16.
-              byte y  = GuardedByte(( 0.257f * r_) + ( 0.504f * g_) + (0.098f * b_) +  16);
-              byte cb = GuardedByte((-0.148f * r_) + (-0.291f * g_) + (0.439f * b_) + 128);
-              byte cr = GuardedByte(( 0.439f * r_) + (-0.368f * g_) + (-0.071f * b_) + 128);
+              byte y  = GuardedByte(( 0.257f * r) + ( 0.504f * g) + (0.098f * b) +  16);
+              byte cb = GuardedByte((-0.148f * r) + (-0.291f * g) + (0.439f * b) + 128);
+              byte cr = GuardedByte(( 0.439f * r) + (-0.368f * g) + (-0.071f * b) + 128);
               return new AYUV(a, y, cb, cr);
             }
             case NominalRange.Range16to235: {
               // No 16 offset and no scaling, so white maps to Y 255 and black to Y 0 in this
               // branch.
-              byte y  = GuardedByte(( 0.299f * r_) + ( 0.587f * g_) + (0.114f * b_));
-              byte cb = GuardedByte((-0.172f * r_) + (-0.339f * g_) + (0.511f * b_) + 128);
-              byte cr = GuardedByte(( 0.511f * r_) + (-0.428f * g_) + (-0.083f * b_) + 128);
+              byte y  = GuardedByte(( 0.299f * r) + ( 0.587f * g) + (0.114f * b));
+              byte cb = GuardedByte((-0.172f * r) + (-0.339f * g) + (0.511f * b) + 128);
+              byte cr = GuardedByte(( 0.511f * r) + (-0.428f * g) + (-0.083f * b) + 128);
               return new AYUV(a, y, cb, cr);
             }
             default: {
@@ -135,15 +131,15 @@ namespace ISoftScopePlugin {
         case ColorSpace.YCbCr_BT709: {
           switch (nominalRange) {
             case NominalRange.Range0to255: {
-              byte y  = GuardedByte(( 0.183f * r_) + ( 0.614f * g_) + (0.0628f * b_) +  16);
-              byte cb = GuardedByte((-0.101f * r_) + (-0.338f * g_) + ( 0.439f * b_) + 128);
-              byte cr = GuardedByte(( 0.439f * r_) + (-0.399f * g_) + (-0.040f * b_) + 128);
+              byte y  = GuardedByte(( 0.183f * r) + ( 0.614f * g) + (0.0628f * b) +  16);
+              byte cb = GuardedByte((-0.101f * r) + (-0.338f * g) + ( 0.439f * b) + 128);
+              byte cr = GuardedByte(( 0.439f * r) + (-0.399f * g) + (-0.040f * b) + 128);
               return new AYUV(a, y, cb, cr);
             }
             case NominalRange.Range16to235: {
-              byte y  = GuardedByte(( 0.213f * r_) + ( 0.715f * g_) + (0.072f * b_));
-              byte cb = GuardedByte((-0.117f * r_) + (-0.394f * g_) + (0.511f * b_) + 128);
-              byte cr = GuardedByte(( 0.511f * r_) + (-0.464f * g_) + (-0.047f * b_) + 128);
+              byte y  = GuardedByte(( 0.213f * r) + ( 0.715f * g) + (0.072f * b));
+              byte cb = GuardedByte((-0.117f * r) + (-0.394f * g) + (0.511f * b) + 128);
+              byte cr = GuardedByte(( 0.511f * r) + (-0.464f * g) + (-0.047f * b) + 128);
               return new AYUV(a, y, cb, cr);
             }
             default: {
