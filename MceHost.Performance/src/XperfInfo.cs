@@ -77,13 +77,11 @@ namespace MceHost.Performance
             // different times can collide and the name does not sort by time.
             string LogFileName = "_" + CurDate.Year.ToString() + CurDate.Month.ToString() + CurDate.Day.ToString() + "-" + CurDate.Hour.ToString() + CurDate.Minute.ToString() + CurDate.Second.ToString();
 
-            System.Diagnostics.TraceListenerCollection tlc = System.Diagnostics.Debug.Listeners;
-
             Directory.CreateDirectory(@"Logs");
             // The listener is static and replaced on every call, so a second Initialize leaves the
             // earlier listener in Debug.Listeners, where Close will not remove it.
             perfLog = new System.Diagnostics.TextWriterTraceListener(@"Logs\eHomePerf" + LogFileName + ".log");
-            tlc.Add(perfLog);
+            System.Diagnostics.Debug.Listeners.Add(perfLog);
             System.Diagnostics.Trace.IndentLevel++;
 
             bStatus = false;
@@ -143,8 +141,7 @@ namespace MceHost.Performance
         {
             if (perfLog != null) {
                 perfLog.Close();
-                System.Diagnostics.TraceListenerCollection tlc = System.Diagnostics.Debug.Listeners;
-                tlc.Remove(perfLog);
+                System.Diagnostics.Debug.Listeners.Remove(perfLog);
             }
 
             if (_xwriter != null) {
@@ -423,8 +420,6 @@ namespace MceHost.Performance
 
         private bool VerifyAndCopyTools(bool bCopyTools)
         {
-            string sMessage;
-
             System.Diagnostics.Trace.IndentLevel++;
             if (!Directory.Exists(_localPerfDirectory))
             {
@@ -466,14 +461,12 @@ namespace MceHost.Performance
             SafeLogMessage(String.Format("Verifying performance tools network share '{0}'...", _PerfToolDropLocation));
             if (!Directory.Exists(_PerfToolDropLocation))
             {
-                sMessage = String.Format("Performance tool drop share not found at '{0}'.",_PerfToolDropLocation);
-                SafeLogError(sMessage);
+                SafeLogError(String.Format("Performance tool drop share not found at '{0}'.",_PerfToolDropLocation));
                 System.Diagnostics.Trace.IndentLevel--;
                 return false;
             }
 
-            string sCopyMessage = string.Format("Copying performance tools from '{0}' to {1}...", _PerfToolDropLocation, _localPerfDirectory);
-            SafeLogMessage(sCopyMessage);
+            SafeLogMessage(string.Format("Copying performance tools from '{0}' to {1}...", _PerfToolDropLocation, _localPerfDirectory));
             DirectoryInfo di = new DirectoryInfo(_PerfToolDropLocation);
             bool bCopied = true;
             foreach (FileInfo fi in di.GetFiles())
@@ -537,7 +530,7 @@ namespace MceHost.Performance
             {
                 run_cmd.StartInfo.RedirectStandardOutput = true;
             }
-            bool ok = run_cmd.Start();
+            run_cmd.Start();
             if (DestFileName != null)
             {
                 StreamWriter sw = new StreamWriter(DestFileName, false);

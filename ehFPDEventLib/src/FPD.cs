@@ -282,8 +282,7 @@ namespace ehFPDEventLib
 						FPDSink.AddState(xmlTag, value, session);
 						FPDStatusQuery.UpdateStatus(name, value, session);
 
-						string myValidSessionString = session.ToString();
-						Console.WriteLine(" {0} FPD event received from pid {1}: <{2} session=\"{3}\">{4}</{2}>", eventTime, pid, xmlTag, myValidSessionString, value);
+						Console.WriteLine(" {0} FPD event received from pid {1}: <{2} session=\"{3}\">{4}</{2}>", eventTime, pid, xmlTag, session, value);
 					}
 
 				}
