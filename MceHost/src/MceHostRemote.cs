@@ -101,11 +101,10 @@ namespace MceHost
             int fileServerPort =
                 (args.Length > 1 ? int.Parse(args[1]) : port + 1);
             ProcessController procController = new ProcessController(fileServerPort);
-            string ServiceName = "MceHostRemote_ProcessController";
 
             using (procController)
             {
-                RemotingServices.Marshal(procController, ServiceName);
+                RemotingServices.Marshal(procController, "MceHostRemote_ProcessController");
 
                 Console.WriteLine("Listening on port: " + port);
                 Console.WriteLine("Hit Enter to exit...");
