@@ -57,7 +57,7 @@ namespace ehFPDEventLib
 				FPDEvent fpdEvent = o as FPDEvent;
 				if (fpdEvent == null)
 				{
-					return bFound = false; 
+					return false;
 				}
 			
 				object remove = null, eventRemaining = null;
